@@ -16,7 +16,7 @@ namespace NSXpsConvert
 
         [DllImport("kernel32.dll")]
         public static extern bool SetProcessWorkingSetSize(IntPtr process,
-         int minSize, int maxSize);
+         IntPtr minSize, IntPtr maxSize);
 
         
         /// <summary>
@@ -37,7 +37,7 @@ namespace NSXpsConvert
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 // Passing -1 for both sizes asks Windows to trim the process working set.
-                SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
             }
         }
 
