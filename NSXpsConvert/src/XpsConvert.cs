@@ -57,8 +57,7 @@ namespace NSXpsConvert
 
                 try
                 {
-                    string xpspath = xpsFileName;
-                    xpsDoc = new XpsDocument(xpspath,FileAccess.Read);
+                    xpsDoc = new XpsDocument(xpsFileName,FileAccess.Read);
                     //Fixed document sequence is the 'normal' case, usually FixedDocument are referenced directly in the document sequence fixeddocsequence.DocumentPaginator
                     docSequence = xpsDoc.GetFixedDocumentSequence();
                     xpsDocPaginator = docSequence.DocumentPaginator;
@@ -92,7 +91,7 @@ namespace NSXpsConvert
                     }
                     
                     // Tiff image dimensions
-                    double factor = (((double)dpi) * 1.0) / (96.0);
+                    double factor = dpi / 96.0;
 
                     //Use tifbitmapencode to save file to tiff
                     tiffEncoder = new TiffBitmapEncoder();
